@@ -1,0 +1,26 @@
+using dwd.core.session;
+
+namespace DeckTracker.Messages.DireWolfDigital
+{
+	/// <summary>
+	/// Starts a replay and takes the player's deck from the outgoing request.
+	/// </summary>
+	public class RequestMatchWithSpecificClientMessageHandler : IMessageHandler
+	{
+		public string MessageName
+		{
+			get { return "RequestMatchWithSpecificClient"; }
+		}
+
+		public ReplayBehavior ReplayBehavior
+		{
+			get { return ReplayBehavior.Start; }
+		}
+
+		public object Handle(object baseMessage)
+		{
+			State.SetStartGameDeck(baseMessage.GetJsonField<object>("deck"));
+			return null;
+		}
+	}
+}
