@@ -6,9 +6,7 @@ namespace DeckTracker
     using System.Reflection;
     using dwd.core.attributes;
     using dwd.core.data.JSON;
-    using dwd.core.data.persisted;
     using dwd.core.localization;
-    using dwd.core.util;
     using JsonFx.Json;
     using JsonFx.Model;
     using JsonFx.Serialization;

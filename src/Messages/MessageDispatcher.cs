@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using dwd.core;
 using dwd.core.account;
+using dwd.core.data.JSON;
 using dwd.core.session;
 using UnityEngine;
 using UnityEngine.SceneManagement;
