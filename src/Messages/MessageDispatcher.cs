@@ -272,6 +272,8 @@ namespace DeckTracker.Messages
 					});
 				}
 
+				// Read before the handler runs: completing a game resets it.
+				var isReconnecting = State.IsReconnecting;
 				var result = messageHandler?.Handle(message);
 
 				switch (result)
@@ -288,7 +290,7 @@ namespace DeckTracker.Messages
 				{
 					if (replay != null)
 					{
-						if (isReplayValid && isGameResultSaved && !State.IsReconnecting)
+						if (isReplayValid && isGameResultSaved && !isReconnecting)
 						{
 							Logger.Log(replayRecord.Timestamp, MessageType.Replay, replay);
 						}

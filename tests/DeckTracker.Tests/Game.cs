@@ -15,6 +15,17 @@ namespace DeckTracker.Tests
     using Xunit;
 
     /// <summary>
+    /// Each test starts out of a game, with no replay open.
+    /// </summary>
+    public abstract class GameTests
+    {
+        protected GameTests()
+        {
+            Game.Run("Scene Menu", "In MatchQueueLeft");
+        }
+    }
+
+    /// <summary>
     /// The one component of this test process, started by the example host as the game starts
     /// it, and a client on its port. The component's state is static, so tests run one at a time.
     /// </summary>

@@ -21,16 +21,8 @@ namespace DeckTracker.Tests
     /// <summary>
     /// One test for each job of the component.
     /// </summary>
-    public class JobTests
+    public class JobTests : GameTests
     {
-        /// <summary>
-        /// Each test starts out of a game, with no replay open.
-        /// </summary>
-        public JobTests()
-        {
-            Run("Scene Menu", "In MatchQueueLeft");
-        }
-
         [Fact]
         public void StartServesTheGamePortAndQuitStopsIt()
         {
@@ -238,7 +230,7 @@ namespace DeckTracker.Tests
         [InlineData("Out JoinAsyncTournament {\"deckID\":\"d1\"}", "Out SurvivalModePlayGame")]
         [InlineData("In AsyncTournamentJoined {\"deck\":" + Deck1 + "}", "Out StartAsyncTournamentGame")]
         [InlineData("In ActiveAsyncTournaments {\"tournamentProgress\":[{\"deck\":" + Deck1 + "}]}")]
-        [InlineData("In MatchFound {\"gameID\":\"g1\"}", "In DraftStateUpdated {\"state\":{\"mode\":\"PhoenixPvPDraft\",\"modeInfo\":{\"currentDeck\":" + Deck1 + "}}}", "Draft", "LastDraftDeck")]
+        [InlineData("In MatchFound {\"gameID\":\"g1\",\"gameOptions\":{}}", "In DraftStateUpdated {\"state\":{\"mode\":\"PhoenixPvPDraft\",\"modeInfo\":{\"currentDeck\":" + Deck1 + "}}}", "Draft", "LastDraftDeck")]
         public void ThePlayersDeckIsSetAtMatchStart(params string[] lines)
         {
             Run("In DeckSaved {\"deck\":" + Deck1 + "}");
@@ -318,8 +310,10 @@ namespace DeckTracker.Tests
         public void ErrorsAreLoggedAndTheDispatcherGoesOn()
         {
             State.Config.Remove("debug");
+            Program.Session.Receive(new Dictionary<string, object> { { "value", 1 } });
             var lines = Run("In SequenceMessage {}", "11|Dance");
 
+            Assert.Contains(lines, line => line.Contains("|Debug|Unsupported message"));
             Assert.Equal(2, lines.Count(line => line.Contains("|Debug|Unprocessable message")));
         }
     }
