@@ -12,7 +12,6 @@ namespace DeckTracker.Tests
 
     using DeckTracker.Example;
     using UnityEngine;
-    using Xunit;
 
     /// <summary>
     /// Each test starts out of a game, with no replay open.
