@@ -14,13 +14,14 @@ namespace DeckTracker.Tests
     using UnityEngine;
 
     /// <summary>
-    /// Each test starts out of a game, with no replay open.
+    /// Each test starts out of a game, with no replay open and deck d1 known (so the deck list is
+    /// not asked for).
     /// </summary>
     public abstract class GameTests
     {
         protected GameTests()
         {
-            Game.Run("Scene Menu", "In MatchQueueLeft");
+            Game.Run("Scene Menu", "In MatchQueueLeft", "In DeckSaved {\"deck\":" + Game.Deck1 + "}");
         }
     }
 
@@ -143,9 +144,19 @@ namespace DeckTracker.Tests
         }
 
         /// <summary>
-        /// Pings, and runs frames until the answer comes: what was queued before is handled by then.
+        /// Pings twice, so that what the messages handled first wrote out in turn is handled too.
         /// </summary>
         private static List<string> Settle()
+        {
+            var received = Ping();
+            received.AddRange(Ping());
+            return received;
+        }
+
+        /// <summary>
+        /// Pings, and runs frames until the answer comes: what was queued before is handled by then.
+        /// </summary>
+        private static List<string> Ping()
         {
             var pong = $"|Command|{++commandId}|Pong";
             Send($"{commandId}|Ping");

@@ -74,7 +74,7 @@ namespace DeckTracker.Tests
         {
             var lines = Run("3|Send|GetLeaderboard");
 
-            Assert.Equal("{\"name\":\"GetLeaderboard\"}", Text(lines, "Out"));
+            Assert.Contains(lines, line => line.EndsWith("|Out|{\"name\":\"GetLeaderboard\"}"));
             Assert.Equal("Done", Text(lines, "Command|3"));
         }
 
@@ -108,7 +108,7 @@ namespace DeckTracker.Tests
         [Fact]
         public void CollectionAnswersWithTheKnownCardsCounted()
         {
-            Assert.Equal("{\"name\":\"GetCollectionCount\"}", Text(Run("8|Collection"), "Out"));
+            Assert.Contains(Run("8|Collection"), line => line.EndsWith("|Out|{\"name\":\"GetCollectionCount\"}"));
 
             var counts = "[{\"archetypeID\":\"1-1\",\"tradable\":1,\"nontradable\":2},{\"archetypeID\":\"1-2\",\"tradable\":0,\"nontradable\":0},{\"archetypeID\":\"x\",\"tradable\":4,\"nontradable\":0}]";
             var lines = Run("In CollectionCountFound {\"collectionCountList\":" + counts + "}");
@@ -122,7 +122,7 @@ namespace DeckTracker.Tests
         {
             var lines = Run("9|ImportDeck|Mine|1-1,1-2", "10|ImportDeck|1-3");
 
-            var saved = lines.Where(line => line.Contains("|Out|")).Select(line => JObject.Parse(line.Split(new[] { '|' }, 3)[2])["value"]["deck"]).ToList();
+            var saved = lines.Where(line => line.Contains("|Out|{\"name\":\"SaveDeck\"")).Select(line => JObject.Parse(line.Split(new[] { '|' }, 3)[2])["value"]["deck"]).ToList();
             Assert.Equal(new[] { "Mine", "Imported Deck" }, saved.Select(deck => (string)deck["deckName"]));
             Assert.Equal(new[] { "1-1", "1-2" }, saved[0]["piles"]["GeneralPile"].Values<string>());
             Assert.Equal(new[] { "9-1" }, saved[0]["piles"]["AvatarPile"].Values<string>());
@@ -134,7 +134,7 @@ namespace DeckTracker.Tests
         {
             var lines = Run("In MatchFound {\"gameID\":\"g1\",\"gameOptions\":{}}", "Scene Playmat", "Scene Playmat_Hydra");
 
-            Assert.Equal("Playmat_Hydra", Text(lines.Skip(1).ToList(), "Scene"));
+            Assert.Equal(new[] { "Playmat", "Playmat_Hydra" }, lines.Where(line => line.Contains("|Scene|")).Select(line => line.Split('|')[2]));
             Assert.Equal("g1", State.CurrentGameId);
             Run("Scene Menu");
             Assert.Null(State.CurrentGameId);
@@ -233,7 +233,6 @@ namespace DeckTracker.Tests
         [InlineData("In MatchFound {\"gameID\":\"g1\",\"gameOptions\":{}}", "In DraftStateUpdated {\"state\":{\"mode\":\"PhoenixPvPDraft\",\"modeInfo\":{\"currentDeck\":" + Deck1 + "}}}", "Draft", "LastDraftDeck")]
         public void ThePlayersDeckIsSetAtMatchStart(params string[] lines)
         {
-            Run("In DeckSaved {\"deck\":" + Deck1 + "}");
             Run(lines.Where(line => line.Contains(' ')).ToArray());
 
             var deck = (PrepopulatedDeck)State.Player.Deck;
