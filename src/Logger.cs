@@ -34,7 +34,7 @@ namespace DeckTracker
 
         public static void Log(MessageType type, int commandId, object message)
         {
-            SocketStreamServer.WriteLine($"{DateTime.UtcNow.ToUnixTimeMilliseconds()}|{type}|{commandId}|{ToText(message)}");
+            Log(type, $"{commandId}|{ToText(message)}");
         }
 
         public static void Log(long timestamp, MessageType type, object message)

@@ -54,7 +54,7 @@ namespace UnityEngine
             }
         }
 
-        internal static List<MonoBehaviour> Behaviours()
+        private static List<MonoBehaviour> Behaviours()
         {
             lock (GameObject.All)
             {
