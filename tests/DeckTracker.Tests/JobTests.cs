@@ -41,6 +41,7 @@ namespace DeckTracker.Tests
                 Assert.EndsWith("|Command|1|Pong", reader.ReadLine());
                 host.StandardInput.WriteLine("In {\"name\":\"Hello\"}");
                 Assert.EndsWith("|In|{\"name\":\"Hello\"}", reader.ReadLine());
+                Assert.EndsWith("|Out|{\"name\":\"GetDeckList\"}", reader.ReadLine());
                 host.StandardInput.WriteLine("Quit");
                 Assert.EndsWith("|Quit|", reader.ReadLine());
                 Assert.True(host.WaitForExit(10000));

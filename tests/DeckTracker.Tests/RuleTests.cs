@@ -202,6 +202,37 @@ namespace DeckTracker.Tests
         }
     }
 
+    public class CardListRules : GameTests
+    {
+        private static void ReloadCards(GameType gameType)
+        {
+            State.GameType = gameType;
+            State.IsCardsListInitialized = false;
+            State.Cards.Clear();
+            State.Avatars.Clear();
+            State.InitializeCardsList();
+        }
+
+        [Fact]
+        public void LegendsReadsTheCardTypeFromItsOwnAttribute()
+        {
+            List<string> lines;
+            ReloadCards(GameType.TheElderScrollsLegends);
+            try
+            {
+                lines = Run("22|ImportDeck|1-3", "23|Collection", "In CollectionCountFound {\"collectionCountList\":[{\"archetypeID\":\"1-3\",\"tradable\":1,\"nontradable\":1}]}");
+            }
+            finally
+            {
+                ReloadCards(GameType.Eternal);
+            }
+
+            Assert.Equal("Done", Text(lines, "Command|22"));
+            Assert.Contains(lines, line => line.Contains("\"AvatarPile\":[\"9-1\"]"));
+            Assert.Equal("{\"1-3\":2}", Text(lines, "Command|23"));
+        }
+    }
+
     public class ErrorPaths : GameTests
     {
         [Fact]
