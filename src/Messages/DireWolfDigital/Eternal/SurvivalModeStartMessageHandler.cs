@@ -8,7 +8,7 @@ namespace DeckTracker.Messages.DireWolfDigital.Eternal {
     }
 
     public ReplayBehavior ReplayBehavior {
-      get { return ReplayBehavior.Start; }
+      get { return ReplayBehavior.None; }
     }
 
     public object Handle(object baseMessage) {
