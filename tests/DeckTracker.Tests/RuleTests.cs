@@ -77,7 +77,7 @@ namespace DeckTracker.Tests
             Assert.Equal("hand", State.Entities["c1"].Parent.Id);
             Assert.Null(State.Entities["c2"].Parent);
             Assert.Equal(new[] { "c3" }, State.Entities["deck"].Children.Select(child => child.Id));
-            Assert.Equal(new[] { "n" }, State.Entities["hand"].Children.Select(child => child.Id));
+            Assert.Equal(new[] { "n", "c1" }, State.Entities["hand"].Children.Select(child => child.Id));
             Assert.Equal(new Dictionary<string, int> { { "1-1", 2 }, { "1-2", 1 } }, State.Player.Deck.Cards);
         }
 

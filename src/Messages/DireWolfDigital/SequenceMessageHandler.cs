@@ -290,7 +290,7 @@ namespace DeckTracker.Messages.DireWolfDigital {
     }
 
     /// <summary>
-    /// Moves an entity to a new parent; the destination's Children list is not updated here.
+    /// Moves an entity to a new parent, out of the old parent's children into the destination's.
     /// </summary>
     static void EntityMoved(IDictionary<string, object> message) {
       var entityId = message.GetJsonField<string>("entityID");
@@ -303,6 +303,7 @@ namespace DeckTracker.Messages.DireWolfDigital {
 
       sourceEntity.Parent?.Children.Remove(sourceEntity);
       sourceEntity.Parent = destinationEntity;
+      destinationEntity.Children.Add(sourceEntity);
     }
 
     /// <summary>
