@@ -117,9 +117,11 @@ namespace DeckTracker
                 {
                     break;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Ignore
+                    // Logged, and the listener is made again a second later, e.g. once the port is free.
+                    Logger.LogError(ex.ToString());
+                    Thread.Sleep(1000);
                 }
                 finally
                 {
