@@ -241,7 +241,7 @@ namespace DeckTracker
             foreach (var field in fields)
             {
                 var subValue = field.GetValue(value);
-                walker.GetTokens(tokens, detector, subValue.GetType(), subValue);
+                walker.GetTokens(tokens, detector, subValue?.GetType(), subValue);
             }
             tokens.Add(ModelGrammar.TokenArrayEnd);
             return true;
