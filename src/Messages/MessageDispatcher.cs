@@ -78,7 +78,15 @@ namespace DeckTracker.Messages
 				messageHandlers.Add(messageHandler.MessageName, messageHandler);
 			}
 
-			SceneManager.activeSceneChanged += (scene1, scene2) => OnActiveSceneChanged(scene2);
+			SceneManager.activeSceneChanged += OnActiveSceneChanged;
+		}
+
+		/// <summary>
+		/// A destroyed dispatcher stops handling scene changes; Initialize makes a new one.
+		/// </summary>
+		private void OnDestroy()
+		{
+			SceneManager.activeSceneChanged -= OnActiveSceneChanged;
 		}
 
 		private void OnApplicationQuit()
@@ -384,7 +392,7 @@ namespace DeckTracker.Messages
 			}
 		}
 
-		private void OnActiveSceneChanged(Scene scene)
+		private void OnActiveSceneChanged(Scene previousScene, Scene scene)
 		{
 			Logger.Log(MessageType.Scene, scene.name);
 			State.ActiveScene = scene.name;
