@@ -32,13 +32,22 @@ namespace DeckTracker.Tests
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true
             };
+            // The port is busy at first: the component logs that and listens once it is free.
+            var busy = new TcpListener(System.Net.IPAddress.Loopback, 50001);
+            busy.Start();
             using (var host = Process.Start(start))
             {
+                System.Threading.Thread.Sleep(3000);
+                busy.Stop();
                 var client = Connect(50001);
                 var reader = new StreamReader(client.GetStream());
                 var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
                 writer.WriteLine("1|Ping");
-                Assert.EndsWith("|Command|1|Pong", reader.ReadLine());
+                Assert.Contains("|Debug|System.Net.Sockets.SocketException", reader.ReadLine());
+                while (!reader.ReadLine().EndsWith("|Command|1|Pong"))
+                {
+                }
+
                 host.StandardInput.WriteLine("In {\"name\":\"Hello\"}");
                 Assert.EndsWith("|In|{\"name\":\"Hello\"}", reader.ReadLine());
                 Assert.EndsWith("|Out|{\"name\":\"GetDeckList\"}", reader.ReadLine());
@@ -296,7 +305,7 @@ namespace DeckTracker.Tests
         [Fact]
         public void AValidatedGameWithAResultIsWrittenAsAReplay()
         {
-            Run("Out RequestQueueMatch {\"deck\":" + Deck1 + "}");
+            Run("Out SurvivalModeStart {\"deck\":\"d1\"}", "Out RequestQueueMatch {\"deck\":" + Deck1 + "}");
             var lines = Run("In MatchFound {\"gameID\":\"g1\",\"gameOptions\":{}}", Board(Player, "opp"), "In PhoenixGameCompleted {\"gameID\":\"g1\",\"gameResults\":{\"player-account\":\"Win\"}}");
 
             var replay = JArray.Parse(Text(lines, "Replay"));
