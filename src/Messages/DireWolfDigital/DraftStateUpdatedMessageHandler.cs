@@ -32,9 +32,9 @@ namespace DeckTracker.Messages.DireWolfDigital
 				case "PhoenixPvEForge":
 				case "PhoenixPvPForge":
 					State.SetStartGameDeck(State.DraftPicks);
-					if (State.Player?.Deck is PrepopulatedDeck draftPlayerDeck)
+					if (State.Player?.Deck is PrepopulatedDeck forgePlayerDeck)
 					{
-						draftPlayerDeck.AddTags("Forge", "LastForgeDeck");
+						forgePlayerDeck.AddTags("Forge", "LastForgeDeck");
 					}
 					break;
 
@@ -44,25 +44,25 @@ namespace DeckTracker.Messages.DireWolfDigital
 					State.SetStartGameDeck(state.GetJsonField<object>("modeInfo")?.GetJsonField<object>("currentDeck"));
 					// Tags let a reconnect find this deck again through the LastDraftDeck or
 					// LastForgeDeck tag.
-					if (State.Player?.Deck is PrepopulatedDeck forgePlayerDeck)
+					if (State.Player?.Deck is PrepopulatedDeck draftPlayerDeck)
 					{
-						forgePlayerDeck.AddTags("Draft", "LastDraftDeck");
+						draftPlayerDeck.AddTags("Draft", "LastDraftDeck");
 					}
 					break;
 
 				case "Quest":
 					State.SetStartGameDeck(State.DraftPicks);
-					if (State.Player?.Deck is PrepopulatedDeck extensionPlayerDeck1)
+					if (State.Player?.Deck is PrepopulatedDeck soloArenaPlayerDeck)
 					{
-						extensionPlayerDeck1.AddTags("Arena", "SoloArena");
+						soloArenaPlayerDeck.AddTags("Arena", "SoloArena");
 					}
 					break;
 				
 				case "Conquest":
 					State.SetStartGameDeck(State.DraftPicks);
-					if (State.Player?.Deck is PrepopulatedDeck extensionPlayerDeck2)
+					if (State.Player?.Deck is PrepopulatedDeck versusArenaPlayerDeck)
 					{
-						extensionPlayerDeck2.AddTags("Arena", "VersusArena");
+						versusArenaPlayerDeck.AddTags("Arena", "VersusArena");
 					}
 					break;
 				
