@@ -189,12 +189,7 @@ namespace DeckTracker
 
         public bool Tokenize(DwdModelWalker walker, ICycleDetector detector, List<Token> tokens, object value)
         {
-            DateTime dateTime;
-            if (value is DateTime)
-            {
-                dateTime = (DateTime)value;
-            }
-            else return false;
+            if (!(value is DateTime dateTime)) return false;
             // DateTime values are written as a Unix time number in milliseconds.
             tokens.Add(ModelGrammar.TokenPrimitive(UnixTimeUtil.ToUnixTimeMilliseconds(dateTime)));
             return true;

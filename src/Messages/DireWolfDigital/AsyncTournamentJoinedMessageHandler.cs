@@ -16,7 +16,7 @@ namespace DeckTracker.Messages.DireWolfDigital {
 
     public object Handle(object baseMessage) {
       var data =
-        (IDictionary<string, object>)baseMessage.GetJsonField<IDictionary<string, object>>("deck");
+        baseMessage.GetJsonField<IDictionary<string, object>>("deck");
       var deck = new PrepopulatedDeck(data);
       // Overwrites any id stored by an earlier join or survival status message.
       State.SurvivalModeDeckId = deck.Id;

@@ -15,7 +15,7 @@ namespace DeckTracker.Messages.DireWolfDigital {
 
     public object Handle(object baseMessage) {
       var data =
-        (IDictionary<string, object>)baseMessage.GetJsonField<IDictionary<string, object>>("deck");
+        baseMessage.GetJsonField<IDictionary<string, object>>("deck");
       var deck = new PrepopulatedDeck(data);
       // Assigning by id replaces an older saved version of the same deck.
       State.Decks[deck.Id] = deck;

@@ -119,17 +119,16 @@ namespace DeckTracker.Messages.DireWolfDigital {
     /// </summary>
     static void AddEntity(IDictionary<string, object> message, EntityComponent parent) {
       JsonArray attributes = message.GetJsonField<JsonArray>("attributes");
-      var attributesList = attributes?.ToList();
       var entityComponent = new EntityComponent {
         Id = message.GetJsonField<string>("entityID"),
         OwningPlayerId = message.GetJsonField<string>("owningPlayerID"),
         Name =
-          attributesList?.FirstOrDefault(a =>
+          attributes?.FirstOrDefault(a =>
                    a.GetJsonField<long>("name") == 10140L)
                  ?.GetJsonField<object>("value")
                  ?.Localize(),
         ArchetypeId =
-          attributesList?.FirstOrDefault(a =>
+          attributes?.FirstOrDefault(a =>
                    a.GetJsonField<long>("name") == 10000L)
                  ?.GetJsonField<string>("value"),
         Parent = parent
