@@ -208,11 +208,11 @@ namespace DeckTracker.Messages.DireWolfDigital {
     /// Takes the league score for the current mode from earlier LeagueRank messages.
     /// </summary>
     static void SetPlayerRank(JsonArray attributes) {
-      string gameMode = null;
+      string tier = null;
       long? rank = null;
       switch (State.GameMode) {
         case "Versus":
-          gameMode = attributes
+          tier = attributes
             ?.FirstOrDefault(a =>
               a.GetJsonField<long>("name") == 400645L)
             ?.GetJsonField<string>("value");
@@ -223,7 +223,7 @@ namespace DeckTracker.Messages.DireWolfDigital {
 
           break;
         case "Draft":
-          gameMode = attributes
+          tier = attributes
             ?.FirstOrDefault(a =>
               a.GetJsonField<long>("name") == 400646L)
             ?.GetJsonField<string>("value");
@@ -236,7 +236,7 @@ namespace DeckTracker.Messages.DireWolfDigital {
       }
 
       // Master tier and zero or missing scores leave the stored rank unchanged.
-      if (gameMode != null && gameMode != "Master" && rank != null && rank > 0) {
+      if (tier != null && tier != "Master" && rank != null && rank > 0) {
         State.PlayerRank = rank;
       }
     }
